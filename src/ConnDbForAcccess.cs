@@ -14,8 +14,7 @@ namespace SSQAnalytics
 
         public ConnDbForAcccess()
         {
-            string Conn = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Application.StartupPath + @"\data\ssqHisData.db";
-            connectionString = Conn;
+            connectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Application.StartupPath + @"\data\ssqHisData.db";
             Connection = new OleDbConnection(connectionString); //new一个新连接  
         }
 

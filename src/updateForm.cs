@@ -30,13 +30,11 @@ namespace SSQAnalytics
 		{
 			richTextBox1.Text = "";
 			
-			DataSet t1 = new DataSet();
-			DataTable dt = new DataTable();
 			ConnDbForAcccess c = new ConnDbForAcccess();
 
 			string tsql = "select top 1 * from HisData Where SSQ_WinNum<>'' order by ID Desc";
-			t1 = c.ReturnDataSet(tsql,"HisData");
-			dt = t1.Tables["HisData"];
+			DataSet t1 = c.ReturnDataSet(tsql,"HisData");
+			DataTable dt = t1.Tables["HisData"];
 			string lastHisSsqVol = dt.Rows[0]["SSQ_Vol"].ToString();
 			
 			richTextBox1.AppendText("连接更新服务器...\n");
@@ -73,8 +71,7 @@ namespace SSQAnalytics
 					
 					for(int i = 2;i<=int.Parse(strIssueMatches[0]);i++)
 					{
-						string strHtml = "";
-						strHtml = getPageHTML("http://www.gdfc.org.cn/datas/history/twocolorball/history_" + i + ".html");
+						string strHtml = getPageHTML("http://www.gdfc.org.cn/datas/history/twocolorball/history_" + i + ".html");
 						
 						endPos = strHtml.IndexOf(">" + lastHisSsqVol + "</td>");
 						startPos = strHtml.IndexOf("<table width=\"98%\"");
@@ -152,7 +149,7 @@ namespace SSQAnalytics
         public string getPageHTML(string strURL)
 		{
 
-			System.Net.WebRequest webRequest = System.Net.WebRequest.Create(@strURL);
+			System.Net.WebRequest webRequest = System.Net.WebRequest.Create(strURL);
 			webRequest.Timeout = 5000;
 
             string tHtml;
