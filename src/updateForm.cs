@@ -40,8 +40,8 @@ namespace SSQAnalytics
 			richTextBox1.AppendText("连接更新服务器...\n");
 			progressBar1.Value = 0;
 			string strPageHTML = getPageHTML("http://www.gdfc.org.cn/datas/history/twocolorball/history_1.html");
-			string strIssueRexStr = "<label id='label-totalpage'>(?<TotalPage>\\d+)</label>";
-			string[] strIssueMatches = GetRegValue(strPageHTML, strIssueRexStr, "TotalPage", false);
+			string strTotalPageRexStr = "<label id='label-totalpage'>(?<TotalPage>\\d+)</label>";
+			string[] strTotalPageMatches = GetRegValue(strPageHTML, strTotalPageRexStr, "TotalPage", false);
 			progressBar1.Value += 1;
 			
 			
@@ -54,9 +54,9 @@ namespace SSQAnalytics
 			{
 				richTextBox1.AppendText("连接更新服务器成功！\n准备更新...\n");
 
-				if(int.Parse(strIssueMatches[0])>100)
+				if(int.Parse(strTotalPageMatches[0])>100)
 				{
-					progressBar1.Maximum = int.Parse(strIssueMatches[0]);
+					progressBar1.Maximum = int.Parse(strTotalPageMatches[0]);
 				}else
 				{
 					progressBar1.Maximum = 100;
@@ -69,7 +69,7 @@ namespace SSQAnalytics
 				{
 					strPageHTML = strPageHTML.Substring(startPos,(tfPos-startPos));
 					
-					for(int i = 2;i<=int.Parse(strIssueMatches[0]);i++)
+					for(int i = 2;i<=int.Parse(strTotalPageMatches[0]);i++)
 					{
 						string strHtml = getPageHTML("http://www.gdfc.org.cn/datas/history/twocolorball/history_" + i + ".html");
 						
